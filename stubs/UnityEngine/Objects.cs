@@ -42,14 +42,11 @@ namespace UnityEngine
             GameObject copy = original.Copy(null, copies);
             foreach (Component component in copies.Values.OfType<Component>())
             {
-                for (Type type = component.GetType(); type != typeof(Component); type = type.BaseType)
+                foreach (FieldInfo field in Engine.Declarers(component.GetType()).SelectMany(type => type.GetFields(Engine.Declared)))
                 {
-                    foreach (FieldInfo field in type.GetFields(Engine.Declared))
+                    if (field.GetValue(component) is Object target && copies.TryGetValue(target, out Object mapped))
                     {
-                        if (field.GetValue(component) is Object target && copies.TryGetValue(target, out Object mapped))
-                        {
-                            field.SetValue(component, mapped);
-                        }
+                        field.SetValue(component, mapped);
                     }
                 }
             }

@@ -73,13 +73,8 @@ namespace UnityEngine
         {
             foreach (var (name, value) in fields)
             {
-                Type type = target.GetType();
-                while (type.GetField(name, Declared) == null)
-                {
-                    type = type.BaseType ?? throw new MissingFieldException(target.GetType().Name, name);
-                }
-
-                type.GetField(name, Declared).SetValue(target, value);
+                FieldInfo field = Declarers(target.GetType()).Select(type => type.GetField(name, Declared)).FirstOrDefault(found => found != null);
+                (field ?? throw new MissingFieldException(target.GetType().Name, name)).SetValue(target, value);
             }
 
             return target;
@@ -128,18 +123,20 @@ namespace UnityEngine
             Call(behaviour, "Awake");
         }
 
+        // A type and its base classes, where private members are declared.
+        internal static IEnumerable<Type> Declarers(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                yield return type;
+            }
+        }
+
         // Finds the private method up the class chain, as Unity's messages do.
         private static void Call(MonoBehaviour behaviour, string name)
         {
-            for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                MethodInfo method = type.GetMethod(name, Declared, Type.EmptyTypes);
-                if (method != null)
-                {
-                    method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, null, null);
-                    return;
-                }
-            }
+            MethodInfo method = Declarers(behaviour.GetType()).Select(type => type.GetMethod(name, Declared, Type.EmptyTypes)).FirstOrDefault(found => found != null);
+            method?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, null, null);
         }
     }
 }
