@@ -149,24 +149,24 @@ public class Player : MonoBehaviour
     private void GetInput()
     {
         // Each axis is -1, 0 or 1; pressing both opposing keys cancels to 0.
-        int i1 = Convert.ToInt32(Input.GetKey(KeyCode.E)) - Convert.ToInt32(Input.GetKey(KeyCode.Q));
-        int i2 = Convert.ToInt32(Input.GetKey(KeyCode.Space)) - Convert.ToInt32(Input.GetKey(KeyCode.LeftControl));
-        int i3 = Convert.ToInt32(Input.GetKey(KeyCode.W)) - Convert.ToInt32(Input.GetKey(KeyCode.S));
+        int strafe = Convert.ToInt32(Input.GetKey(KeyCode.E)) - Convert.ToInt32(Input.GetKey(KeyCode.Q));
+        int lift = Convert.ToInt32(Input.GetKey(KeyCode.Space)) - Convert.ToInt32(Input.GetKey(KeyCode.LeftControl));
+        int thrust = Convert.ToInt32(Input.GetKey(KeyCode.W)) - Convert.ToInt32(Input.GetKey(KeyCode.S));
         // Shift only doubles forward thrust, giving z = 2, which ControlPosition reads as boost.
-        i3 *= Input.GetKey(KeyCode.LeftShift) && i3 > 0 ? 2 : 1;
-        inputPosition = new(i1, i2, i3);
+        thrust *= Input.GetKey(KeyCode.LeftShift) && thrust > 0 ? 2 : 1;
+        inputPosition = new(strafe, lift, thrust);
 
         // Offset from screen centre in units of a third of the screen. Sqrt(|r|)*r gives |r|^1.5,
         // so small moves turn gently. Example: r=0.25 gives 0.125; clamped to ±1 from r=1.
         float yRatio = (Input.mousePosition.y - ((float)Screen.height) / 2) / (Screen.height * 0.33f);
         // Negated so moving the mouse up pitches the nose up.
-        float i5 = -Mathf.Clamp(Mathf.Sqrt(Mathf.Abs(yRatio)) * yRatio, -1, 1);
+        float pitch = -Mathf.Clamp(Mathf.Sqrt(Mathf.Abs(yRatio)) * yRatio, -1, 1);
 
         float xRatio = (Input.mousePosition.x - ((float)Screen.width) / 2) / (Screen.width * 0.33f);
-        float i4 = Mathf.Clamp(Mathf.Sqrt(Mathf.Abs(xRatio)) * xRatio, -1, 1);
+        float yaw = Mathf.Clamp(Mathf.Sqrt(Mathf.Abs(xRatio)) * xRatio, -1, 1);
 
-        float i6 = Convert.ToInt32(Input.GetKey(KeyCode.A)) - Convert.ToInt32(Input.GetKey(KeyCode.D));
-        inputRotation = new(i5, i4, i6);
+        float roll = Convert.ToInt32(Input.GetKey(KeyCode.A)) - Convert.ToInt32(Input.GetKey(KeyCode.D));
+        inputRotation = new(pitch, yaw, roll);
     }
 
     private void ControlLookPoint()
