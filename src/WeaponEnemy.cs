@@ -63,12 +63,12 @@ public class WeaponEnemy : MonoBehaviour
         }
 
         // Nearest target by straight-line distance.
-        Transform tgt = targets[0];
-        foreach (var trg in targets)
+        Transform nearest = targets[0];
+        foreach (var candidate in targets)
         {
-            if ((trg.position - transform.position).magnitude < (tgt.position - transform.position).magnitude)
+            if ((candidate.position - transform.position).magnitude < (nearest.position - transform.position).magnitude)
             {
-                tgt = trg;
+                nearest = candidate;
             }
         }
 
@@ -76,7 +76,7 @@ public class WeaponEnemy : MonoBehaviour
         // meets the target.
         Vector3 offset = -muzzle.transform.localPosition;
         // Turns at most angularSpeed degrees each second.
-        gun.rotation = Quaternion.RotateTowards(gun.rotation, Quaternion.LookRotation(offset + tgt.position - gun.position, transform.up), angularSpeed * Time.deltaTime);
+        gun.rotation = Quaternion.RotateTowards(gun.rotation, Quaternion.LookRotation(offset + nearest.position - gun.position, transform.up), angularSpeed * Time.deltaTime);
         // Roll cleared so the gun only pitches and yaws.
         gun.localRotation = Quaternion.Euler(gun.localRotation.eulerAngles.x, gun.localRotation.eulerAngles.y, 0);
 
@@ -93,7 +93,7 @@ public class WeaponEnemy : MonoBehaviour
 
         // Fires only after the cooldown and when the muzzle points within 10 degrees of the
         // target.
-        if (lastShotTime < Time.time - cooldown && Vector3.Angle(muzzle.forward, tgt.position - muzzle.position) < 10)
+        if (lastShotTime < Time.time - cooldown && Vector3.Angle(muzzle.forward, nearest.position - muzzle.position) < 10)
         {
             lastShotTime = Time.time;
             Fire();
