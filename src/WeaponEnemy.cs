@@ -74,7 +74,7 @@ public class WeaponEnemy : MonoBehaviour
 
         // Shifting the aim point by the muzzle's local offset points the gun so the muzzle's line
         // meets the target.
-        Vector3 offset = -muzzle.transform.localPosition;
+        Vector3 offset = -muzzle.localPosition;
         // Turns at most angularSpeed degrees each second.
         gun.rotation = Quaternion.RotateTowards(gun.rotation, Quaternion.LookRotation(offset + nearest.position - gun.position, transform.up), angularSpeed * Time.deltaTime);
         // Roll cleared so the gun only pitches and yaws.

@@ -44,7 +44,7 @@ public class WeaponPlayer : MonoBehaviour
 
         // Shifts the look target by the negated muzzle offset so the muzzle lines up with the aim
         // point.
-        Vector3 offset = Vector3.zero - muzzle.transform.localPosition;
+        Vector3 offset = -muzzle.localPosition;
         gun.LookAt(player.LookPoint + offset, transform.up);
 
         // Base yaws with the gun; the gun alone pitches.
